@@ -127,13 +127,14 @@ namespace OrderedFields
             if (expression == null)
                 throw new ArgumentNullException("expression");
 
-            // The box names are built as prefix plus ".TargetObject." plus the property name, so
-            // the posted values bind back into TargetObject. For example, m => m.Fields inside
-            // template prefix "Order" gives "Order.Fields.TargetObject.Age".
-            string modelName = htmlHelper.ViewData.TemplateInfo.GetFullHtmlFieldName(ExpressionHelper.GetExpressionText(expression));
+            // The box names are built as the expression text plus ".TargetObject." plus the property
+            // name, and TextBox puts the template prefix before them, so the posted values bind back
+            // into TargetObject. For example, m => m.Fields inside template prefix "Order" gives
+            // "Order.Fields.TargetObject.Age".
+            string modelName = ExpressionHelper.GetExpressionText(expression);
                 
             modelName = modelName.Trim();
-            // With no prefix and an empty expression text, the names start at "TargetObject".
+            // With an empty expression text, the names start at "TargetObject" (after any prefix).
             if (modelName.Length == 0)
                 modelName = "TargetObject";
             else

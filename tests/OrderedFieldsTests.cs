@@ -82,6 +82,18 @@ namespace OrderedFields.Tests
         }
 
         [Fact]
+        public void TemplatePrefixStandsOnceInBoxNames()
+        {
+            HtmlHelper<Page> html = Html(new Page { Fields = Fields("Age") });
+            html.ViewData.TemplateInfo.HtmlFieldPrefix = "Shop";
+            Assert.Contains("name=\"Shop.Fields.TargetObject.Age\"", html.OrderedFieldsFor(m => m.Fields).ToString());
+
+            HtmlHelper<OrderedFields<Person>> self = Html(Fields("Age"));
+            self.ViewData.TemplateInfo.HtmlFieldPrefix = "Shop";
+            Assert.Contains("name=\"Shop.TargetObject.Age\"", self.OrderedFieldsFor(m => m).ToString());
+        }
+
+        [Fact]
         public void PostedBoxesBindBackIntoTargetObject()
         {
             NameValueCollection form = new NameValueCollection { { "Fields.TargetObject.Name", "Grace" }, { "Fields.TargetObject.Age", "45" } };

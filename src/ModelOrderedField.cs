@@ -51,6 +51,8 @@ namespace OrderedFields
             // instance from its parameterless constructor, so TargetObject is never null after
             // this constructor.
             TargetObject = (default(T) != null ? default(T) : Activator.CreateInstance<T>());
+            // No properties are selected until SelectedProperties is set, so nothing is rendered.
+            SelectedProperties = new string[0];
         }
 
         public OrderedFields(T targetObject, string[] selectedProperties)

@@ -107,6 +107,8 @@ namespace OrderedFields.Tests
 
             Assert.Equal("Grace", page.Fields.TargetObject.Name);
             Assert.Equal(45, page.Fields.TargetObject.Age);
+            // The bound model has no SelectedProperties: shown again, it renders no rows.
+            Assert.Equal("", Html(page).OrderedFieldsFor(m => m.Fields).ToString());
         }
 
         [Fact]
